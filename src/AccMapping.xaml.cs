@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Data.SQLite;
 using System.Data;
 using System.Configuration;
-using Uniq.Logger;
+using Galmerix.Logger;
 using System.IO;
 
 namespace PelriVan

@@ -558,7 +558,13 @@ namespace PelriVan
 
         private void buttonBrowse_Click(object sender, RoutedEventArgs e)
         {
-
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = _mainPageViewModel.ExportPath })
+            {
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    _mainPageViewModel.ExportPath = dialog.SelectedPath;
+                }
+            }
         }
 
         private void buttonAccMapping_Click(object sender, RoutedEventArgs e)
