@@ -836,7 +836,7 @@ namespace PelriVan
                 //Write a title row
                 var titleRow = "ContactName" + separater + "EmailAddress" + separater;
                 titleRow += "POAddressLine1" + separater + "POCity" + separater + "PORegion" + separater + "InvoiceNumber" + separater;
-                titleRow += "Reference" + separater + "InvoiceDate" + separater + "DueDate" + separater + "Description" + separater + "Quantiry" + separater;
+                titleRow += "Reference" + separater + "InvoiceDate" + separater + "DueDate" + separater + "Description" + separater + "Quantity" + separater;
                 titleRow += "UnitAmount" + separater + "AccountCode" + separater + "TaxType" ;
                 Invoices.WriteLine(titleRow);
                 invoices.All(i =>

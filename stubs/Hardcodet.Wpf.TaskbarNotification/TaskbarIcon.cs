@@ -1,6 +1,5 @@
 // Stand-in for the Hardcodet.NotifyIcon.Wpf package, which NuGet does not serve: only the members
 // PelriVan uses. A WPF element that shows balloon tips through a Windows Forms NotifyIcon.
-using System;
 using System.Windows;
 using System.Windows.Markup;
 using Forms = System.Windows.Forms;
@@ -17,25 +16,21 @@ namespace Hardcodet.Wpf.TaskbarNotification
         Error
     }
 
-    public class TaskbarIcon : FrameworkElement, IDisposable
+    public class TaskbarIcon : FrameworkElement
     {
         private readonly Forms.NotifyIcon _notifyIcon = new Forms.NotifyIcon { Icon = System.Drawing.SystemIcons.Application };
 
         public TaskbarIcon()
         {
             Visibility = Visibility.Collapsed;
-            Dispatcher.ShutdownStarted += (sender, e) => Dispose();
+            // The tray icon goes with the program.
+            Dispatcher.ShutdownStarted += (sender, e) => _notifyIcon.Dispose();
         }
 
         public void ShowBalloonTip(string title, string message, BalloonIcon symbol)
         {
             _notifyIcon.Visible = true;
             _notifyIcon.ShowBalloonTip(10000, title, message, (Forms.ToolTipIcon)symbol);
-        }
-
-        public void Dispose()
-        {
-            _notifyIcon.Dispose();
         }
     }
 }

@@ -19,13 +19,13 @@ namespace PelriVan.Tests
             File.Delete(DatabaseFile);
         }
 
-        private static long Count(string sql)
+        private static string Scalar(string sql)
         {
             using (var conn = new SQLiteConnection(ConnectionString))
             using (var cmd = new SQLiteCommand(sql, conn))
             {
                 conn.Open();
-                return Convert.ToInt64(cmd.ExecuteScalar());
+                return Convert.ToString(cmd.ExecuteScalar());
             }
         }
 
@@ -48,7 +48,7 @@ namespace PelriVan.Tests
             var database = new SqliteFlexiQuoteDatabase();
             database.InsertMoneyWorksWebSetting();
 
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM WebServiceSetting WHERE Environment = 'localMONEYWORKS'"));
+            Assert.Equal("2", Scalar("SELECT COUNT(*) FROM WebServiceSetting"));
             Assert.Equal("http://localhost:5085/ExportMoneyWorksService.asmx", database.GetWebServiceSetting("localMONEYWORKS").Url);
         }
 
@@ -103,8 +103,8 @@ namespace PelriVan.Tests
                 da.Update(ds.Tables[0]);
             }
 
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM AccMappings"));
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM AccMappings WHERE MoneyWorksAccount = '4000' AND UniqAccount = 'S2'"));
+            Assert.Equal("1", Scalar("SELECT COUNT(*) FROM AccMappings"));
+            Assert.Equal("4000 S2", Scalar("SELECT MoneyWorksAccount || ' ' || UniqAccount FROM AccMappings"));
         }
 
         [Fact]
