@@ -14,7 +14,7 @@ namespace WebServiceStub
         public Company[] Companies { get; set; }
 
         /// <summary>Invoices and customers marked exported, for the life of the server.</summary>
-        public HashSet<object> Exported { get; } = new HashSet<object>();
+        private readonly HashSet<object> _exported = new HashSet<object>();
 
         public static StubData Load(string path)
         {
@@ -54,17 +54,17 @@ namespace WebServiceStub
         /// <summary>The items not yet exported.</summary>
         public T[] NotExported<T>(IEnumerable<T> items)
         {
-            lock (Exported)
+            lock (_exported)
             {
-                return items.Where(i => !Exported.Contains(i)).ToArray();
+                return items.Where(i => !_exported.Contains(i)).ToArray();
             }
         }
 
         public void MarkExported(IEnumerable<object> items)
         {
-            lock (Exported)
+            lock (_exported)
             {
-                Exported.UnionWith(items);
+                _exported.UnionWith(items);
             }
         }
     }
