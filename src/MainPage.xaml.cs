@@ -84,7 +84,7 @@ namespace PelriVan
             WebServiceSetting webServiceSetting = null;
             _logger.RecordMessage("Getting setting from database", Log.MessageType.Information);
             // A database failure is only logged. The page still continues with whatever these two
-            // calls returned before the exception.
+            // calls returned before the exception, and with an empty view model if none was read.
             try
             {
                 _mainPageViewModel = _fqDatabase.GetMainPageViewModel();
@@ -93,6 +93,7 @@ namespace PelriVan
             catch (Exception ex)
             {
                 _logger.RecordMessage("SQLite error: " + ex.Message, Log.MessageType.Information);
+                _mainPageViewModel = _mainPageViewModel ?? new MainPageViewModel();
             }
 
             _logger.RecordMessage("Intialisation completed.", Log.MessageType.Information);
@@ -250,12 +251,8 @@ namespace PelriVan
                 }
 
                 AppendLog(string.Format("Retrieving EstImage data from {0}...", webServiceName));
-                // The server key is requested only once. Later calls hash the password with the
-                // cached key, so all calls send the same derived value.
-                if (_passwordSalt == string.Empty)
-                {
-                    _passwordSalt = estImageService.TestConnection(companyLoginId, username);
-                }
+                // The server key is requested on every call, for the company and user entered now.
+                _passwordSalt = estImageService.TestConnection(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
                 // The value sent to the service is the SHA-1 style digest of the password followed
@@ -360,10 +357,7 @@ namespace PelriVan
                 }
 
                 AppendLog(string.Format("Retrieving supplemetary from {0}...", webServiceName));
-                if (_passwordSalt == string.Empty)
-                {
-                    _passwordSalt = estImageService.TestConnection(companyLoginId, username);
-                }
+                _passwordSalt = estImageService.TestConnection(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
                 var salt = cryptography.GetSwcSha1(password + _passwordSalt);
@@ -654,10 +648,7 @@ namespace PelriVan
                 }
 
                 AppendLog(string.Format("Retrieving exporting data from {0}...", webServiceName));
-                if (_passwordSalt == string.Empty)
-                {
-                    _passwordSalt = exportMoneyWorksService.GetPasswordKey(companyLoginId, username);
-                }
+                _passwordSalt = exportMoneyWorksService.GetPasswordKey(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
                 var salt = cryptography.GetSwcSha1(password + _passwordSalt);
@@ -809,10 +800,7 @@ namespace PelriVan
                 }
 
                 AppendLog(string.Format("Retrieving exporting data from {0}...", webServiceName));
-                if (_passwordSalt == string.Empty)
-                {
-                    _passwordSalt = exportXeroService.GetPasswordKey(companyLoginId, username);
-                }
+                _passwordSalt = exportXeroService.GetPasswordKey(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
                 var salt = cryptography.GetSwcSha1(password + _passwordSalt);
@@ -843,12 +831,12 @@ namespace PelriVan
                 {
                     // Text fields that contain a comma are wrapped in double quotes so they stay
                     // one CSV column. For example, Smith, John becomes "Smith, John". A null field
-                    // would throw here.
-                    var dataRow = (i.ContactName.Contains(",") ?  string.Format("\"{0}\"", i.ContactName) : i.ContactName) + separater;
+                    // is written empty.
+                    var dataRow = (i.ContactName?.Contains(",") == true ?  string.Format("\"{0}\"", i.ContactName) : i.ContactName) + separater;
                     dataRow += i.EmailAddress  + separater;
-                    dataRow += (i.POAddressLine1.Contains(",") ? string.Format("\"{0}\"", i.POAddressLine1) : i.POAddressLine1) + separater;
-                    dataRow += (i.POCity.Contains(",") ? string.Format("\"{0}\"", i.POCity) : i.POCity) + separater;
-                    dataRow += (i.PORegion.Contains(",") ? string.Format("\"{0}\"", i.PORegion) : i.PORegion) + separater;
+                    dataRow += (i.POAddressLine1?.Contains(",") == true ? string.Format("\"{0}\"", i.POAddressLine1) : i.POAddressLine1) + separater;
+                    dataRow += (i.POCity?.Contains(",") == true ? string.Format("\"{0}\"", i.POCity) : i.POCity) + separater;
+                    dataRow += (i.PORegion?.Contains(",") == true ? string.Format("\"{0}\"", i.PORegion) : i.PORegion) + separater;
                     dataRow += i.InvoiceNo + separater;
                     dataRow += "Flexiquote Invoice" + separater;
                     dataRow += i.InvoiceDate.GetValueOrDefault() + separater;
