@@ -258,11 +258,11 @@ namespace PelriVan
                 // The value sent to the service is the SHA-1 style digest of the password followed
                 // by the server key. For example, password "abc" with key "k1" is hashed as
                 // "abck1".
-                var salt = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
 
                 // subQuoteNoStrings is empty unless the user picked supplementaries. includeMain
                 // is true only after the user confirmed the main quote for a "/n" quote number.
-                var estImageXml = estImageService.GetEstImageXml(companyLoginId, username, salt, quoteNo, subQuoteNoStrings, includeAdditionals, includeMain);
+                var estImageXml = estImageService.GetEstImageXml(companyLoginId, username, passwordHash, quoteNo, subQuoteNoStrings, includeAdditionals, includeMain);
 
                 // The file name comes from the registration number the service returns. It goes
                 // through GetExportFilePath so it cannot resolve outside the export folder.
@@ -279,7 +279,7 @@ namespace PelriVan
                     // Downloads image files 
                     foreach (var estImageImageId in estImageXml.ImageIds)
                     {
-                        var estImageImage = estImageService.GetEstImageImage(companyLoginId, username, salt, estImageImageId);
+                        var estImageImage = estImageService.GetEstImageImage(companyLoginId, username, passwordHash, estImageImageId);
                         if (estImageImage == null) continue;
                         // Image file names also come from the service and get the same folder
                         // check as the XML file.
@@ -360,11 +360,11 @@ namespace PelriVan
                 _passwordSalt = estImageService.TestConnection(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
-                var salt = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
 
                 // An empty array means the quote has no supplementaries. The continuation then
                 // downloads without asking the user.
-                return estImageService.GetSubQuoteNoList(companyLoginId, username, salt, quoteNo);
+                return estImageService.GetSubQuoteNoList(companyLoginId, username, passwordHash, quoteNo);
             }
             catch (FaultException faultEx)
             {
@@ -651,19 +651,19 @@ namespace PelriVan
                 _passwordSalt = exportMoneyWorksService.GetPasswordKey(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
-                var salt = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
 
                 // The login reply is compared as the literal string "false". Any other reply
                 // continues. A rejected login unlocks the form and returns without logging or
                 // showing a balloon.
-                if (exportMoneyWorksService.CheckLogin(companyLoginId, username, salt) == "false")
+                if (exportMoneyWorksService.CheckLogin(companyLoginId, username, passwordHash) == "false")
                 {
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                           new SetWindowControlStatusDelegate(SetFormControlStatus), true);
                     return;
                 }
 
-                var invoiceAndAssets = exportMoneyWorksService.GetInvoicesAndAssets(companyLoginId, username, salt);
+                var invoiceAndAssets = exportMoneyWorksService.GetInvoicesAndAssets(companyLoginId, username, passwordHash);
 
                 // Invoices are written in InvoiceNo order.
                 var invoices = invoiceAndAssets.AllInvoices.OrderBy(i => i.InvoiceNo);
@@ -803,16 +803,16 @@ namespace PelriVan
                 _passwordSalt = exportXeroService.GetPasswordKey(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
-                var salt = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
 
-                if (exportXeroService.CheckLogin(companyLoginId, username, salt) == "false")
+                if (exportXeroService.CheckLogin(companyLoginId, username, passwordHash) == "false")
                 {
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                           new SetWindowControlStatusDelegate(SetFormControlStatus), true);
                     return;
                 }
 
-                var invoiceAndAssets = exportXeroService.GetInvoicesAndAssets(companyLoginId, username, salt);
+                var invoiceAndAssets = exportXeroService.GetInvoicesAndAssets(companyLoginId, username, passwordHash);
 
                 var invoices = invoiceAndAssets.AllInvoices.OrderBy(i => i.InvoiceNo);
 
