@@ -32,9 +32,7 @@ namespace PelriVan
         private const string SaltKey = "SALT_KEY_PLACEHOLDER";
         private const string EnvironmentKey = "environment";
         /// <summary>
-        /// Empty means the server key has not been fetched yet. The first successful fetch, from
-        /// whichever of the three services runs first, is kept for the life of the page and reused
-        /// by all of them.
+        /// The server key of the last sign-in. Each call asks its own service for it again.
         /// </summary>
         private string _passwordSalt = "";
         private readonly MainPageViewModel _mainPageViewModel;
