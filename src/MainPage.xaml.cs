@@ -31,10 +31,6 @@ namespace PelriVan
         /// </summary>
         private const string SaltKey = "SALT_KEY_PLACEHOLDER";
         private const string EnvironmentKey = "environment";
-        /// <summary>
-        /// The server key of the last sign-in. Each call asks its own service for it again.
-        /// </summary>
-        private string _passwordSalt = "";
         private readonly MainPageViewModel _mainPageViewModel;
         private readonly string _environment;
         private readonly SqliteFlexiQuoteDatabase _fqDatabase;
@@ -250,13 +246,13 @@ namespace PelriVan
 
                 AppendLog(string.Format("Retrieving EstImage data from {0}...", webServiceName));
                 // The server key is requested on every call, for the company and user entered now.
-                _passwordSalt = estImageService.TestConnection(companyLoginId, username);
+                var passwordSalt = estImageService.TestConnection(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
                 // The value sent to the service is the SHA-1 style digest of the password followed
                 // by the server key. For example, password "abc" with key "k1" is hashed as
                 // "abck1".
-                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + passwordSalt);
 
                 // subQuoteNoStrings is empty unless the user picked supplementaries. includeMain
                 // is true only after the user confirmed the main quote for a "/n" quote number.
@@ -355,10 +351,10 @@ namespace PelriVan
                 }
 
                 AppendLog(string.Format("Retrieving supplemetary from {0}...", webServiceName));
-                _passwordSalt = estImageService.TestConnection(companyLoginId, username);
+                var passwordSalt = estImageService.TestConnection(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
-                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + passwordSalt);
 
                 // An empty array means the quote has no supplementaries. The continuation then
                 // downloads without asking the user.
@@ -646,10 +642,10 @@ namespace PelriVan
                 }
 
                 AppendLog(string.Format("Retrieving exporting data from {0}...", webServiceName));
-                _passwordSalt = exportMoneyWorksService.GetPasswordKey(companyLoginId, username);
+                var passwordSalt = exportMoneyWorksService.GetPasswordKey(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
-                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + passwordSalt);
 
                 // The login reply is compared as the literal string "false". Any other reply
                 // continues. A rejected login unlocks the form and returns without logging or
@@ -798,10 +794,10 @@ namespace PelriVan
                 }
 
                 AppendLog(string.Format("Retrieving exporting data from {0}...", webServiceName));
-                _passwordSalt = exportXeroService.GetPasswordKey(companyLoginId, username);
+                var passwordSalt = exportXeroService.GetPasswordKey(companyLoginId, username);
 
                 var cryptography = new SimpleCryptography();
-                var passwordHash = cryptography.GetSwcSha1(password + _passwordSalt);
+                var passwordHash = cryptography.GetSwcSha1(password + passwordSalt);
 
                 if (exportXeroService.CheckLogin(companyLoginId, username, passwordHash) == "false")
                 {
